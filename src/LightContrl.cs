@@ -314,12 +314,10 @@ namespace LightContrl
         private LightContrl.Rs232Comm.Rs232BySerialPort rs232;
         private byte[] s;
         /// <summary>
-        /// Only one heartbeat thread field and one status flag are kept for all connections, so
-        /// each Connect overwrites them and each DisConnect clears the flag shared by every
-        /// heartbeat loop.
+        /// The heartbeat thread started by the latest Connect; each heartbeat loop runs while its
+        /// own client is the one ClientHt holds for its address.
         /// </summary>
         Thread XT;
-        bool XTstatus;
         /// <summary>
         /// 连接
         /// </summary>
@@ -334,23 +332,20 @@ namespace LightContrl
             if (!ClientHt.ContainsKey(ipAddress))
             {
                 TcpComm.TcpClient tc = new TcpComm.TcpClient();
+                // Events from the client are forwarded through TcpClient_returnInfo so callers
+                // only subscribe to this class; a failed OpenConnect reports through it too.
+                tc.retrunInfo += new TcpComm.TcpClient.RetrunInfo(TcpClient_returnInfo);
                 bool bl = tc.OpenConnect(ipAddress, port, timeout);
                 // The wait runs whether or not the connect succeeded, so every call costs at least
                 // 250 ms plus the 250 ms inside OpenConnect.
                 Thread.Sleep(250);
                 if (bl)
                 {
-                    XTstatus = true;
-                    // The heartbeat thread starts before the client is put in ClientHt; XTCMD
-                    // checks ClientHt once on entry and exits for good if the address is not there
-                    // yet.
+                    // The client is in ClientHt before the heartbeat thread looks for it.
+                    ClientHt.Add(ipAddress, tc);
                     XT = new Thread(new ParameterizedThreadStart(XTCMD));
                     XT.IsBackground = true;
                     XT.Start(ipAddress);
-                    // Events from the client are forwarded through TcpClient_returnInfo so callers
-                    // only subscribe to this class.
-                    tc.retrunInfo += new TcpComm.TcpClient.RetrunInfo(TcpClient_returnInfo);
-                    ClientHt.Add(ipAddress, tc);
                     return true;
                 }
                 else
@@ -384,12 +379,10 @@ namespace LightContrl
                 Thread.Sleep(250);
                 if (bl)
                 {
-                    // Setting the shared flag to false ends every heartbeat loop, not only the one
-                    // started for this address, at its next one-minute check.
-                    XTstatus = false;
                     // Removing a newly created delegate still unsubscribes, because delegates
                     // built on the same method and instance compare equal.
                     tc.retrunInfo -= new TcpComm.TcpClient.RetrunInfo(TcpClient_returnInfo);
+                    // This ends only this address's heartbeat loop, at its next one-minute check.
                     ClientHt.Remove(ipAddress);
                     return true;
                 }
@@ -1045,10 +1038,10 @@ namespace LightContrl
             // heartbeat.
             if (ClientHt.ContainsKey(ipAddress))
             {
-                while (XTstatus)
+                TcpComm.TcpClient tc = (TcpComm.TcpClient)ClientHt[ipAddress];
+                while (ClientHt[ipAddress] == tc)
                 {
                     byte[] smallbyte = Encoding.ASCII.GetBytes("EPOST");
-                    TcpComm.TcpClient tc = (TcpComm.TcpClient)ClientHt[ipAddress];
                     tc.SentServerXTInfo(smallbyte);
                     Thread.Sleep(60 * 1000);//1分钟
                 }

@@ -79,6 +79,7 @@ namespace LightContrl.Rs232Comm
                 Com_SerialPort.RtsEnable = true;//打开串口后置位
                 //实现DataReceived事件委托（接收串口数据）
                 Com_SerialPort.DataReceived += new SerialDataReceivedEventHandler(Com_SerialPort_DataReceived);
+                CallbackInfo?.Invoke(strState);
                 return true;
             }
             catch (Exception ex)

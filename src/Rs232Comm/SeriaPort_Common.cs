@@ -39,6 +39,7 @@ namespace LightContrl.Rs232Comm
         public SeriaPort_Common()
         {
             rs232 = new Rs232BySerialPort();
+            rs232.CallbackInfo += new Rs232BySerialPort.ConnectState(Rs232_CallbackInfo);
         }
 
 

@@ -11,7 +11,7 @@ namespace LightContrl.TcpComm
     /// <summary>
     /// 基于Tcp/Ip协议
     /// </summary>
-    class TcpServer
+    public class TcpServer
     {
         //定义接收的数据全局变量
         public static string str;

@@ -12,13 +12,23 @@ before it.
   FF addr state sum     (tunnel polling)          state 00 first clears addr; answers FF addr b1 b2
   FC addr l1..l4 sum    (ring polling)            answers FC addr l1 l2 l3 l4
   FB addr sum           (device state)            answers FB addr 01 when addr holds an install, else FB addr 00
-Any other bytes are sent back unchanged.
+Any other bytes are sent back unchanged. Every answer goes out at the pace of a 9600 baud line,
+one byte each 10 bits' time, as the terminal's own line sends it.
 """
 import os
+import time
 import tty
 
 LENGTHS = {0xFE: 5, 0xFF: 4, 0xFC: 7, 0xFB: 3}
+BYTE_TIME = 10 / 9600
 installed = {}
+
+
+def send(data):
+    start = time.monotonic()
+    for index in range(len(data)):
+        time.sleep(max(0.0, start + index * BYTE_TIME - time.monotonic()))
+        os.write(master, data[index:index + 1])
 
 
 def answer(frame):
@@ -48,11 +58,11 @@ while True:
         length = LENGTHS.get(buffer[0])
         if length is None:
             print(buffer.hex(" ").upper(), flush=True)
-            os.write(master, buffer)
+            send(buffer)
             buffer = b""
         elif len(buffer) >= length:
             frame, buffer = buffer[:length], buffer[length:]
             print(frame.hex(" ").upper(), flush=True)
-            os.write(master, answer(frame))
+            send(answer(frame))
         else:
             break

@@ -18,7 +18,7 @@ namespace LightContrl.Rs232Comm
         /// IsClosing makes the receive handler return at once. IsListening is set while a read is
         /// in progress so AddComIndex can wait for it to finish.
         /// </summary>
-        private bool IsListening = false;//是否正在处理接收到的串口数据
+        private volatile bool IsListening = false;//是否正在处理接收到的串口数据
         private bool IsClosing = false;//是否正在关闭串口，阻止再次处理接收数据
         private Rs232BySerialPort.DGShowMsg dgShowMsg;
         public delegate void DGShowMsg(byte[] strMsg);
@@ -37,8 +37,8 @@ namespace LightContrl.Rs232Comm
         /// <returns></returns>
         public bool AddComIndex(DGShowMsg dgShowMsg, string portName, int boudRate = 9600, int dataBit = 8, int stopBit = 1)
         {
-            // When the port is already open, this only raises IsClosing and spins until no read is
-            // in progress.
+            // When the port is already open, this raises IsClosing, spins until no read is in
+            // progress and closes the port.
             string strState = string.Empty;
             try
             {
@@ -49,14 +49,14 @@ namespace LightContrl.Rs232Comm
                     while (this.IsListening)
                     {
                     }
+                    this.ClosePort();
                     strState = string.Format("串口{0}关闭成功!", portName);
                 }
                 else//如果串口没有打开
                 {
                     //根据提供的串口信息创建串口
                     Com_SerialPort = new SerialPort();
-                    // An empty name skips configuration and Open, but the code below still runs on
-                    // the new port object.
+                    // An empty name opens no port and gives false.
                     if (portName != "")
                     {
                         Com_SerialPort.PortName = portName;
@@ -70,6 +70,10 @@ namespace LightContrl.Rs232Comm
                         // handler lets the rest of a reply collect.
                         Com_SerialPort.ReceivedBytesThreshold = 1;//触发数据接收事件每次接收的字节数
                         strState = string.Format("串口{0}打开成功!", portName);
+                    }
+                    else
+                    {
+                        return false;
                     }
                 }
                 string[] ArrayComPortsNames = null;
@@ -98,14 +102,22 @@ namespace LightContrl.Rs232Comm
 
                 lock (this)
                 {
-                    if (Com_SerialPort.BytesToRead <= 0)
+                    // ClosePort sets IsClosing before it takes this lock, so no closed port is read.
+                    if (this.IsClosing || Com_SerialPort.BytesToRead <= 0)
                         return;
 
-                    // The 5 ms wait lets more of a frame arrive before BytesToRead is sampled. At
-                    // 9600 baud with 10 bits per byte, about 5 bytes arrive in that time.
+                    // The 5 ms waits let the rest of a reply arrive: BytesToRead is sampled again
+                    // until no byte has come in the last 5 ms. At 9600 baud with 10 bits per byte,
+                    // a byte arrives about every 1 ms while a reply is being sent.
                     Thread.Sleep(5);
                     this.IsListening = true;//set flag
                     int n = Com_SerialPort.BytesToRead;//先记录下来，避免某种原因，人为的原因，操作几次之间时间长，缓存不一致
+                    Thread.Sleep(5);
+                    while (Com_SerialPort.BytesToRead > n)
+                    {
+                        n = Com_SerialPort.BytesToRead;
+                        Thread.Sleep(5);
+                    }
                     byte[] buf = new byte[n];//声明一个临时数组存储当前来的串口数据
                     Com_SerialPort.Read(buf, 0, n);//读取缓冲数据
                     // The first and last byte received are stripped. For example, 6 bytes in gives
@@ -447,7 +459,11 @@ namespace LightContrl.Rs232Comm
         {
             try
             {
-                Com_SerialPort.Close();
+                this.IsClosing = true;
+                lock (this)
+                {
+                    Com_SerialPort.Close();
+                }
                 return true;
             }
             catch (Exception ex)

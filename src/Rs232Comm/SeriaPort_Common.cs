@@ -31,7 +31,8 @@ namespace LightContrl.Rs232Comm
         private int dataBit = 8;  //数据位
         private int stopBit = 1;  //停止位
         /// <summary>
-        /// Holds the latest stripped reply from the receive handler. RecData consumes it and resets
+        /// Holds the latest stripped reply from the receive handler. Each request clears it before it
+        /// sends, so a late reply to an earlier request is not taken; RecData consumes it and resets
         /// it to null.
         /// </summary>
         private byte[] s;
@@ -67,6 +68,7 @@ namespace LightContrl.Rs232Comm
             {
                 try
                 {
+                    s = null;
                     if (rs232.ModbusComunication_Location_Polling(Convert.ToInt32(address_pre), LED1, LED2, LED3, LED4))
                     {
                         return RecData();
@@ -94,6 +96,7 @@ namespace LightContrl.Rs232Comm
                 try
                 {
 
+                    s = null;
                     if (rs232.ModbusComunication_device_state_Polling(Convert.ToInt32(address_pre)))
                     {
                         return RecData();
@@ -177,6 +180,7 @@ namespace LightContrl.Rs232Comm
                 int BOX1 = BOX / 256;
                 int BOX2 = BOX % 256;
 
+                s = null;
                 if (rs232.ModbusComunication_Tunnel_Install(address_pre, BOX1, BOX2) == true)
                 {
                     string[] serialPortReadResult = RecData();
@@ -213,6 +217,7 @@ namespace LightContrl.Rs232Comm
             lock (obj)
             {
 
+                s = null;
                 if (rs232.ModbusComunication_Tunnel_Polling(address_pre, Tunnel_state) == true)
                 {
                     string[] serialPortReadResultlist = RecData();
@@ -251,24 +256,28 @@ namespace LightContrl.Rs232Comm
         /// <param name="scintillation_frequency">闪烁频率</param>
         public bool ModbusComunication_Location_Install(int address_pre, int light_brightness, int scintillation_frequency)//（灯环位移安装）
         {
-            if (rs232.ModbusComunication_Location_Install(address_pre, light_brightness, scintillation_frequency) == true)
+            lock (obj)
             {
-                string[] serialPortReadResult1 = RecData();
-
-
-                // As with the tunnel install, any non-empty reply is success.
-                if (serialPortReadResult1 != null && serialPortReadResult1.Length != 0)
+                s = null;
+                if (rs232.ModbusComunication_Location_Install(address_pre, light_brightness, scintillation_frequency) == true)
                 {
-                    return true;
+                    string[] serialPortReadResult1 = RecData();
+
+
+                    // As with the tunnel install, any non-empty reply is success.
+                    if (serialPortReadResult1 != null && serialPortReadResult1.Length != 0)
+                    {
+                        return true;
+                    }
+                    else
+                    {
+                        return false;
+                    }
                 }
                 else
                 {
                     return false;
                 }
-            }
-            else
-            {
-                return false;
             }
 
         }
@@ -326,15 +335,15 @@ namespace LightContrl.Rs232Comm
             bool b = rs232.AddComIndex(ShowMsg, portName, boudRate, dataBit, stopBit);
             if (!b)
             {
-                // SeriaCallback needs a subscriber here. It receives the port name when opening
-                // fails.
-                SeriaCallback(portName);
+                // SeriaCallback receives the port name when opening fails.
+                SeriaCallback?.Invoke(portName);
             }
             else
             {
-                // Spins until ClosePort clears isWatch.
+                // Waits until ClosePort clears isWatch.
                 while (isWatch)
                 {
+                    Thread.Sleep(100);
                 }
             }
         }
@@ -345,7 +354,7 @@ namespace LightContrl.Rs232Comm
         /// <param name="info"></param>
         private void Rs232_CallbackInfo(string info)
         {
-            SeriaCallback(info);
+            SeriaCallback?.Invoke(info);
         }
 
         /// <summary>

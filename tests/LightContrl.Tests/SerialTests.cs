@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Threading;
 using LightContrl.Rs232Comm;
 using Xunit;
 
@@ -51,6 +52,22 @@ namespace LightContrl.Tests
         }
 
         [Fact]
+        public void OpenPort_with_no_SeriaCallback_subscriber_opens_the_port_or_fails_quietly()
+        {
+            new SeriaPort_Common().OpenPort("/dev/no-such-port");
+            SeriaPort_Common alone = new SeriaPort_Common();
+            alone.OpenPort(device.PtyPath);
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => alone.ModbusComunication_Tunnel_Install(1, 4660), 10000));
+            }
+            finally
+            {
+                alone.ClosePort();
+            }
+        }
+
+        [Fact]
         public void Tunnel_Install_sends_BOX_as_two_bytes()
         {
             Open();
@@ -73,6 +90,10 @@ namespace LightContrl.Tests
         {
             Open();
             device.Signal("STOP");
+            Assert.Equal(-1, serial.ModbusComunication_Tunnel_Polling(2, 0x01));
+
+            // An answer that comes after the wait is over is not taken for the next request's.
+            serial.ShowMsg(new byte[] { 2, 0x12, 0x34 });
             Assert.Equal(-1, serial.ModbusComunication_Tunnel_Polling(2, 0x01));
         }
 
@@ -120,10 +141,24 @@ namespace LightContrl.Tests
                 Assert.True(received.TryTake(out byte[] echo, 10000));
                 Assert.Equal(new byte[] { 0x0B, 0x0C }, echo);
 
-                rs232.SendCommand(new byte[] { 0x10, 0x20 });
-                Assert.Equal("02 10 20 03", device.Line());
+                // A second AddComIndex closes the port, a third opens it again.
+                Assert.True(rs232.AddComIndex(received.Add, device.PtyPath));
+                Assert.Throws<InvalidOperationException>(() => rs232.SendCommand("00"));
+                Assert.True(rs232.AddComIndex(received.Add, device.PtyPath));
+
+                // An answer longer than the bytes that come in 5 ms is handed on whole.
+                byte[] eight = new byte[] { 0x10, 0x20, 0x30, 0x40, 0x50, 0x60, 0x70, 0x80 };
+                rs232.SendCommand(eight);
+                Assert.Equal("02 10 20 30 40 50 60 70 80 03", device.Line());
                 Assert.True(received.TryTake(out echo, 10000));
-                Assert.Equal(new byte[] { 0x10, 0x20 }, echo);
+                Assert.Equal(eight, echo);
+
+                // The second command is read once the first answer is out, so ClosePort below
+                // comes while the answers, 66 bytes each, are still being read.
+                rs232.SendCommand(new byte[64]);
+                device.Line();
+                rs232.SendCommand(new byte[64]);
+                device.Line();
             }
             finally
             {

@@ -8,9 +8,9 @@ namespace LightContrl.TcpComm
     internal class TcpClient
     {
         /// <summary>
-        /// The socket is created once with the object and is never replaced. After Close,
-        /// OpenConnect calls on this same instance throw ObjectDisposedException, which OpenConnect
-        /// catches and reports as a failure.
+        /// The socket is created with the object; Reconnect closes it and opens a new one. After
+        /// CloseConnect, OpenConnect calls on this same instance throw ObjectDisposedException, which
+        /// OpenConnect catches and reports as a failure.
         /// </summary>
         private Socket clientsSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
         #region 返回信息
@@ -126,10 +126,11 @@ namespace LightContrl.TcpComm
         bool Reconnect()
         {
             // Shutdown on a socket that is no longer connected can throw; ReadServerInfo catches
-            // that and returns null.
+            // that and returns null. A closed socket cannot connect again, so a new one is made.
             clientsSocket.Shutdown(SocketShutdown.Both);
             clientsSocket.Disconnect(true);
             clientsSocket.Close();
+            clientsSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             return OpenConnect(_ipAddress, _port, _timeout);
         }
         /// <summary>
@@ -188,7 +189,7 @@ namespace LightContrl.TcpComm
             }
             catch (Exception ex)
             {
-                return ex.Message;
+                return string.Empty;
             }
         }
         /// <summary>
@@ -197,10 +198,16 @@ namespace LightContrl.TcpComm
         /// <param name="msg"></param>
         public void SentServerXTInfo(byte[] msg)
         {
-
-            byte[] bOut = CopyToBig(msg);
-            clientsSocket.Send(bOut);
-
+            // It runs on the heartbeat thread, so a send on a dropped link is reported, not thrown.
+            try
+            {
+                byte[] bOut = CopyToBig(msg);
+                clientsSocket.Send(bOut);
+            }
+            catch (Exception ex)
+            {
+                SentRetrunInfo(_ipAddress, "-1", ex.Message);
+            }
         }
         /// <summary>
         /// Wraps the data in STX (0x02) and ETX (0x03). The length is always data.Length + 2.

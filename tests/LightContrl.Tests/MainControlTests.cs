@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using Xunit;
 
 namespace LightContrl.Tests
@@ -40,6 +44,23 @@ namespace LightContrl.Tests
             ip = controller.Host;
         }
 
+        /// <summary>
+        /// A controller on 127.0.0.1 that resets the link as soon as it accepts it; gives its port.
+        /// </summary>
+        private static int DroppingController()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                Socket link = listener.AcceptSocket();
+                link.LingerState = new LingerOption(true, 0);
+                link.Close();
+                listener.Stop();
+            }) { IsBackground = true }.Start();
+            return ((IPEndPoint)listener.LocalEndpoint).Port;
+        }
+
         [Fact]
         public void Connect_opens_one_connection_an_address_each_with_its_heartbeat_and_DisConnect_closes_it()
         {
@@ -74,6 +95,21 @@ namespace LightContrl.Tests
             Assert.Equal("127.0.0.1", raised[0]);
             Assert.Equal("-1", raised[1]);
             Assert.Contains("refused", raised[2]);
+        }
+
+        [Fact]
+        public void A_heartbeat_on_a_link_the_controller_dropped_raises_retrunInfo()
+        {
+            MainControl mc = new MainControl();
+            BlockingCollection<string> events = new BlockingCollection<string>();
+            mc.retrunInfo += (ipAddress, state, info) => events.Add(ipAddress + " " + state);
+            int port = DroppingController();
+
+            Assert.True(mc.Connect("127.0.0.1", port, 2000));
+
+            Assert.True(events.TryTake(out string raised, 10000));
+            Assert.Equal("127.0.0.1 -1", raised);
+            mc.DisConnect("127.0.0.1", port);
         }
 
         [Fact]
@@ -179,6 +215,12 @@ namespace LightContrl.Tests
         {
             Assert.True(control.CheckState(ip, Address));
             Assert.Equal("19020!0B3", controller.Frame());
+
+            MainControl mc = new MainControl();
+            int port = DroppingController();
+            Assert.True(mc.Connect("127.0.0.1", port, 2000));
+            Assert.False(mc.CheckState("127.0.0.1", Address));
+            mc.DisConnect("127.0.0.1", port);
         }
 
         [Fact]

@@ -55,6 +55,7 @@ namespace LightContrl.TcpComm
             catch (SocketException ex)
             {
                 wronginfo = "异常：" + ex.Message;
+                socketWatch.Close();
                 return false;
             }
 
@@ -80,14 +81,18 @@ namespace LightContrl.TcpComm
                 Socket sokConnection = socketWatch.Accept();
                 str = sokConnection.RemoteEndPoint.ToString();
                 // Dictionary.Add throws if the same endpoint text is already a key, so each key
-                // must be unique while its entry is present.
-                dict.Add(sokConnection.RemoteEndPoint.ToString(), sokConnection);
-                clientwronginfo = "客户端连接成功！";
-                //创建一个通讯线程
-                Thread thr = new Thread(RecMsg);
-                thr.IsBackground = true;//设置线程为后台线程
-                thr.Start(sokConnection);//启动线程
-                dictThread.Add(sokConnection.RemoteEndPoint.ToString(), thr);
+                // must be unique while its entry is present. The receive threads remove entries
+                // under the same lock, so a client gone at once is removed after it is added.
+                lock (dict)
+                {
+                    dict.Add(sokConnection.RemoteEndPoint.ToString(), sokConnection);
+                    clientwronginfo = "客户端连接成功！";
+                    //创建一个通讯线程
+                    Thread thr = new Thread(RecMsg);
+                    thr.IsBackground = true;//设置线程为后台线程
+                    thr.Start(sokConnection);//启动线程
+                    dictThread.Add(sokConnection.RemoteEndPoint.ToString(), thr);
+                }
 
             }
         }
@@ -115,15 +120,21 @@ namespace LightContrl.TcpComm
                 catch (SocketException ex)
                 {
                     clientwronginfo = "异常：" + ex.Message;
-                    dict.Remove(socketSever.RemoteEndPoint.ToString());
-                    dictThread.Remove(socketSever.RemoteEndPoint.ToString());
+                    lock (dict)
+                    {
+                        dict.Remove(socketSever.RemoteEndPoint.ToString());
+                        dictThread.Remove(socketSever.RemoteEndPoint.ToString());
+                    }
                     break;
                 }
                 catch (Exception ex)
                 {
                     clientwronginfo = "异常：" + ex.Message;
-                    dict.Remove(socketSever.RemoteEndPoint.ToString());
-                    dictThread.Remove(socketSever.RemoteEndPoint.ToString());
+                    lock (dict)
+                    {
+                        dict.Remove(socketSever.RemoteEndPoint.ToString());
+                        dictThread.Remove(socketSever.RemoteEndPoint.ToString());
+                    }
                     //退出循环
                     break;
                 }
@@ -131,9 +142,12 @@ namespace LightContrl.TcpComm
                 if (length <= 0)
                 {
                     // Receive returning 0 means the peer closed the connection, so this client's
-                    // entries are dropped and its thread ends.
-                    dict.Remove(socketSever.RemoteEndPoint.ToString());
-                    dictThread.Remove(socketSever.RemoteEndPoint.ToString());
+                    // entries are dropped, its socket is closed and its thread ends.
+                    lock (dict)
+                    {
+                        dict.Remove(socketSever.RemoteEndPoint.ToString());
+                        dictThread.Remove(socketSever.RemoteEndPoint.ToString());
+                    }
                     break;
                 }
                 // A message whose first byte is zero raises no event. Only the bytes actually
@@ -145,7 +159,7 @@ namespace LightContrl.TcpComm
                 }
 
             }
-
+            socketSever.Close();
         }
 
 
@@ -156,9 +170,8 @@ namespace LightContrl.TcpComm
         /// <param name="recinfo"></param>
         public void RecInfo(string ip, string recinfo)
         {
-            // This runs on the client's receive thread and needs a subscriber, because invoking an
-            // event with no handlers throws.
-            TcpRecInfo(ip, recinfo);
+            // This runs on the client's receive thread; with no subscriber the message is dropped.
+            TcpRecInfo?.Invoke(ip, recinfo);
         }
 
     }

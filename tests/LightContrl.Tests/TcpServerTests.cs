@@ -38,6 +38,27 @@ namespace LightContrl.Tests
                 Assert.True(received.TryTake(out string message, 10000));
                 int clientPort = ((System.Net.IPEndPoint)client.Client.LocalEndPoint).Port;
                 Assert.Equal("127.0.0.1:" + clientPort + " 拣货 7", message);
+
+                // A client that closes its side has its socket closed by the server.
+                client.Client.Shutdown(System.Net.Sockets.SocketShutdown.Send);
+                client.Client.ReceiveTimeout = 10000;
+                Assert.Equal(0, client.Client.Receive(new byte[1]));
+            }
+        }
+
+        [Fact]
+        public void A_message_with_no_TcpRecInfo_subscriber_is_dropped_and_its_client_still_served()
+        {
+            int port = UseFreePort();
+            string wronginfo = string.Empty;
+            Assert.True(new TcpServer().BeginListen(ref wronginfo));
+
+            using (System.Net.Sockets.TcpClient client = new System.Net.Sockets.TcpClient("127.0.0.1", port))
+            {
+                client.GetStream().Write(Encoding.UTF8.GetBytes("hello"));
+                client.Client.Shutdown(System.Net.Sockets.SocketShutdown.Send);
+                client.Client.ReceiveTimeout = 10000;
+                Assert.Equal(0, client.Client.Receive(new byte[1]));
             }
         }
 

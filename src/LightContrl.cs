@@ -752,9 +752,8 @@ namespace LightContrl
                 byte[] waynst;
                 foreach (LightParagraph lot in lightParagraph)
                 {
-                    // The pattern still accepts commas, but Convert.ToInt64 throws on a value that
-                    // contains one.
-                    Regex reg = new Regex(@"^[0-9,]*$");
+                    // Each start and end number must be digits only, else the call gives false.
+                    Regex reg = new Regex(@"^[0-9]+$");
                     if (!reg.Match(lot.LightBeganNu).Success || !reg.Match(lot.LightEndNu).Success)
                     {
                         return false;

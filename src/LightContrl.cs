@@ -1046,7 +1046,7 @@ namespace LightContrl
                 }
             }
         }
-        #region A.)internal utility
+        #region internal utility
         /// <summary>
         /// 连接 小的字节自动解析数据 到大的数据上
         /// </summary>

@@ -1081,7 +1081,6 @@ namespace LightContrl
         {
             int lrc = 0;
             string temp = string.Empty;
-            int btestlength = string_data.Length;
             foreach (byte item in string_data)
             {
                 lrc += Convert.ToInt32(item);

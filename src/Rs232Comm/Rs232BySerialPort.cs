@@ -209,8 +209,6 @@ namespace LightContrl.Rs232Comm
                 // the last slot, which is still 0 at that point. Example: address 1 with BOX
                 // 0x12/0x34 gives 254+1+18+52=325=0x145, so the checksum is 0x45.
                 byte[] ADU_Array = new byte[5];
-                List<byte> list = new List<byte>();
-                string str = address_pre.ToString("X");
                 ADU_Array[0] = Convert.ToByte(0xFE);
                 // The address round-trips through hex text, so it must be 0..255. Larger or
                 // negative values overflow in Convert.ToByte, and the catch returns false.
@@ -448,8 +446,7 @@ namespace LightContrl.Rs232Comm
             }
             // The round trip through an integer drops leading zeros. For example, {0,1,1} gives
             // "11".
-            string aa = Convert.ToString(Convert.ToInt32(bitlstr, 2), 2);
-            return aa;
+            return Convert.ToString(Convert.ToInt32(bitlstr, 2), 2);
         }
         /// <summary>
         /// 关闭串口

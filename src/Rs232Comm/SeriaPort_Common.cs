@@ -119,7 +119,6 @@ namespace LightContrl.Rs232Comm
             // Polls about every 1 ms and gives up after 50 empty checks. With no reply, null comes
             // back after at least 50 ms, often longer given timer granularity.
             int outTime = 0;
-            string[] strSerialPortReadResult = null;
             while (true)
             {
                 Thread.Sleep(1);
@@ -151,8 +150,7 @@ namespace LightContrl.Rs232Comm
                                 // Clearing the slot makes the next request wait for a fresh reply
                                 // instead of reusing this one.
                                 s = null;
-                                strSerialPortReadResult = serialPortReadResult;
-                                break;
+                                return serialPortReadResult;
                             }
                         }
                     }
@@ -162,7 +160,6 @@ namespace LightContrl.Rs232Comm
                     }
                 }
             }
-            return strSerialPortReadResult;
         }
 
        
@@ -213,15 +210,14 @@ namespace LightContrl.Rs232Comm
         /// <returns></returns>
         public int ModbusComunication_Tunnel_Polling(int address_pre, int Tunnel_state)//检查指示灯状态
         {
-            string[] serialPortReadResult = null;
             lock (obj)
             {
 
                 s = null;
                 if (rs232.ModbusComunication_Tunnel_Polling(address_pre, Tunnel_state) == true)
                 {
-                    string[] serialPortReadResultlist = RecData();
-                    if (serialPortReadResultlist == null)
+                    string[] serialPortReadResult = RecData();
+                    if (serialPortReadResult == null)
                     {
                         return -1;
                     }
@@ -230,9 +226,8 @@ namespace LightContrl.Rs232Comm
                         // Stripped reply bytes 1 and 2 are combined as high*256+low. For example,
                         // "00010010" and "00110100" give 4660. A reply of 2 bytes or fewer gives
                         // 0, and -1 means the send failed or no reply arrived.
-                        if (serialPortReadResultlist.Length > 2)
+                        if (serialPortReadResult.Length > 2)
                         {
-                            serialPortReadResult = serialPortReadResultlist;
                             return Convert.ToInt32(serialPortReadResult[1], 2) * 256 + Convert.ToInt32(serialPortReadResult[2], 2);
                         }
                         else
@@ -261,11 +256,11 @@ namespace LightContrl.Rs232Comm
                 s = null;
                 if (rs232.ModbusComunication_Location_Install(address_pre, light_brightness, scintillation_frequency) == true)
                 {
-                    string[] serialPortReadResult1 = RecData();
+                    string[] serialPortReadResult = RecData();
 
 
                     // As with the tunnel install, any non-empty reply is success.
-                    if (serialPortReadResult1 != null && serialPortReadResult1.Length != 0)
+                    if (serialPortReadResult != null && serialPortReadResult.Length != 0)
                     {
                         return true;
                     }

@@ -179,7 +179,6 @@ namespace LightContrl.TcpComm
             {
                 byte[] bOut = CopyToBig(msg);
                 clientsSocket.Send(bOut);
-                bool reBool = false;
                 string strInfo = ReadServerInfo();
                 if (strInfo == null)
                 {

@@ -699,7 +699,7 @@ namespace LightContrl
                     bigbyte = CopyToBig(bigbyte, smallbyte);
 
                     //加上长度
-                    str16 = Convert.ToInt64(len).ToString("X").PadLeft(4, '0');
+                    str16 = len.ToString("X").PadLeft(4, '0');
                     smallbyte = Encoding.ASCII.GetBytes(str16);
                     bigbyte = CopyToBig(bigbyte, smallbyte);
 
@@ -776,7 +776,7 @@ namespace LightContrl
                     bigbyte = CopyToBig(bigbyte, smallbyte);
                 }
                 //加上长度
-                str16 = Convert.ToInt64(lightParagraph.Count).ToString("X").PadLeft(4, '0');
+                str16 = lightParagraph.Count.ToString("X").PadLeft(4, '0');
                 smallbyte = Encoding.ASCII.GetBytes(str16);
                 bigbyte = CopyToBig(bigbyte, smallbyte);
                 byte[] lrcbyte = LRC(bigbyte);
@@ -1083,11 +1083,11 @@ namespace LightContrl
             string temp = string.Empty;
             foreach (byte item in string_data)
             {
-                lrc += Convert.ToInt32(item);
+                lrc += item;
             }
             // A sum of exactly 0x100 or a multiple of it gives "0" or "...00", so the low byte is
             // 0 as the two's-complement rule requires.
-            temp = Convert.ToInt32((0xFF - lrc) + 1).ToString("X");
+            temp = ((0xFF - lrc) + 1).ToString("X");
             if (temp.Length > 2)
             {
                 temp = temp.Substring(temp.Length - 2, 2);

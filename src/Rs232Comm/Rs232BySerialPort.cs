@@ -209,10 +209,10 @@ namespace LightContrl.Rs232Comm
                 // the last slot, which is still 0 at that point. Example: address 1 with BOX
                 // 0x12/0x34 gives 254+1+18+52=325=0x145, so the checksum is 0x45.
                 byte[] ADU_Array = new byte[5];
-                ADU_Array[0] = Convert.ToByte(0xFE);
-                // The address round-trips through hex text, so it must be 0..255. Larger or
-                // negative values overflow in Convert.ToByte, and the catch returns false.
-                ADU_Array[1] = Convert.ToByte(address_pre.ToString("X"), 16);
+                ADU_Array[0] = 0xFE;
+                // The address must be 0..255. Larger or negative values overflow in
+                // Convert.ToByte, and the catch returns false.
+                ADU_Array[1] = Convert.ToByte(address_pre);
                 // The byte cast keeps only the low 8 bits of each BOX value.
                 ADU_Array[2] = ((byte)BOX1);
                 ADU_Array[3] = ((byte)BOX2);
@@ -254,8 +254,8 @@ namespace LightContrl.Rs232Comm
                 // Frame layout is FF, address, state, checksum. Example: address 2 with state 0x11
                 // gives 255+2+17=274=0x112, so the checksum is 0x12.
                 byte[] ADU_Array = new byte[4];
-                ADU_Array[0] = Convert.ToByte(0xFF);
-                ADU_Array[1] = Convert.ToByte(address_pre.ToString("X"), 16);
+                ADU_Array[0] = 0xFF;
+                ADU_Array[1] = Convert.ToByte(address_pre);
                 ADU_Array[2] = ((byte)Tunnel_state);
                 int sum = 0;
                 foreach (int ln in ADU_Array)
@@ -293,8 +293,8 @@ namespace LightContrl.Rs232Comm
                 // Same layout and FE header as the tunnel install frame, with brightness and
                 // frequency in place of BOX1 and BOX2.
                 byte[] ADU_Array = new byte[5];
-                ADU_Array[0] = Convert.ToByte(0xFE);
-                ADU_Array[1] = Convert.ToByte(address_pre.ToString("X"), 16);
+                ADU_Array[0] = 0xFE;
+                ADU_Array[1] = Convert.ToByte(address_pre);
                 ADU_Array[2] = (byte)light_brightness;
                 ADU_Array[3] = (byte)scintillation_frequency;
                 int sum = 0;
@@ -335,14 +335,14 @@ namespace LightContrl.Rs232Comm
                 // Frame layout is FC, address, four LED bytes, checksum.
                 byte[] ADU_Array = new byte[7];
                 ADU_Array[0] = 0xFC;
-                ADU_Array[1] = Convert.ToByte(address_pre.ToString("X"), 16);
+                ADU_Array[1] = Convert.ToByte(address_pre);
                 // Each list is read as binary digits, for example {1,0,1,1} to "1011" to 0x0B. A
                 // list must hold only 0 and 1 and fit in 8 bits; anything else throws, and the
                 // catch returns false.
-                ADU_Array[2] = Convert.ToByte(Convert.ToInt32(listToStr(LED1), 2).ToString("X"), 16);
-                ADU_Array[3] = Convert.ToByte(Convert.ToInt32(listToStr(LED2), 2).ToString("X"), 16);
-                ADU_Array[4] = Convert.ToByte(Convert.ToInt32(listToStr(LED3), 2).ToString("X"), 16);
-                ADU_Array[5] = Convert.ToByte(Convert.ToInt32(listToStr(LED4), 2).ToString("X"), 16);
+                ADU_Array[2] = Convert.ToByte(Convert.ToInt32(listToStr(LED1), 2));
+                ADU_Array[3] = Convert.ToByte(Convert.ToInt32(listToStr(LED2), 2));
+                ADU_Array[4] = Convert.ToByte(Convert.ToInt32(listToStr(LED3), 2));
+                ADU_Array[5] = Convert.ToByte(Convert.ToInt32(listToStr(LED4), 2));
                 int sum = 0;
                 foreach (int ln in ADU_Array)
                 {
@@ -378,7 +378,7 @@ namespace LightContrl.Rs232Comm
                 // 0xFC.
                 byte[] ADU_Array = new byte[3];
                 ADU_Array[0] = 0xfb;
-                ADU_Array[1] = Convert.ToByte(address_pre.ToString("X"), 16);
+                ADU_Array[1] = Convert.ToByte(address_pre);
                 int sum = 0;
                 foreach (int ln in ADU_Array)
                 {

@@ -69,7 +69,7 @@ namespace LightContrl.Rs232Comm
                 try
                 {
                     s = null;
-                    if (rs232.ModbusComunication_Location_Polling(Convert.ToInt32(address_pre), LED1, LED2, LED3, LED4))
+                    if (rs232.ModbusComunication_Location_Polling(address_pre, LED1, LED2, LED3, LED4))
                     {
                         return RecData();
                     }
@@ -97,7 +97,7 @@ namespace LightContrl.Rs232Comm
                 {
 
                     s = null;
-                    if (rs232.ModbusComunication_device_state_Polling(Convert.ToInt32(address_pre)))
+                    if (rs232.ModbusComunication_device_state_Polling(address_pre))
                     {
                         return RecData();
                     }
@@ -145,7 +145,7 @@ namespace LightContrl.Rs232Comm
                                 {
                                     // Each reply byte becomes 8 binary digits. For example, 5
                                     // becomes "00000101".
-                                    serialPortReadResult[i] = Convert.ToString(Convert.ToInt32(s[i].ToString(), 10), 2).PadLeft(8, '0');
+                                    serialPortReadResult[i] = Convert.ToString(s[i], 2).PadLeft(8, '0');
                                 }
                                 // Clearing the slot makes the next request wait for a fresh reply
                                 // instead of reusing this one.

@@ -215,12 +215,12 @@ namespace LightContrl.TcpComm
         {
             byte[] btest = new byte[data.Length + 2];
 
-            byte[] btestsmall = new byte[] { (byte)0x02 };
+            byte[] btestsmall = new byte[] { 0x02 };
             Buffer.BlockCopy(btestsmall, 0, btest, 0, btestsmall.Length);
 
             Buffer.BlockCopy(data, 0, btest, btestsmall.Length, data.Length);
 
-            btestsmall = new byte[] { (byte)0x03 };
+            btestsmall = new byte[] { 0x03 };
             Buffer.BlockCopy(btestsmall, 0, btest, data.Length + 1, btestsmall.Length);
 
             return btest;

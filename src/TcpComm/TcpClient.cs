@@ -105,8 +105,7 @@ namespace LightContrl.TcpComm
             }
             catch (SocketException e)
             {
-                // 10035 == WSAEWOULDBLOCK
-                if (e.NativeErrorCode.Equals(10035))
+                if (e.NativeErrorCode.Equals((int)SocketError.WouldBlock))
                 {
                     connectState = true;
                 }

@@ -15,7 +15,7 @@ namespace LightContrl.Rs232Comm
         private Rs232BySerialPort rs232;
         /// <summary>
         /// The lock is static, so all instances share one request/reply exchange at a time. Every
-        /// request reads its reply through the single slot s.
+        /// request reads its reply through the single slot recBytes.
         /// </summary>
         private static object obj = new object();
         /// <summary>
@@ -35,7 +35,7 @@ namespace LightContrl.Rs232Comm
         /// sends, so a late reply to an earlier request is not taken; RecData consumes it and resets
         /// it to null.
         /// </summary>
-        private byte[] s;
+        private byte[] recBytes;
 
         public SeriaPort_Common()
         {
@@ -52,7 +52,7 @@ namespace LightContrl.Rs232Comm
         public void ShowMsg(byte[] recinfo)
         {
             // Runs on the serial port's event thread and overwrites any reply not yet read.
-            s = recinfo;
+            recBytes = recinfo;
         }
         /// <summary>
         /// ModbusComunication_Location_Polling（灯环位移轮询，）
@@ -68,7 +68,7 @@ namespace LightContrl.Rs232Comm
             {
                 try
                 {
-                    s = null;
+                    recBytes = null;
                     if (rs232.ModbusComunication_Location_Polling(address_pre, LED1, LED2, LED3, LED4))
                     {
                         return RecData();
@@ -96,7 +96,7 @@ namespace LightContrl.Rs232Comm
                 try
                 {
 
-                    s = null;
+                    recBytes = null;
                     if (rs232.ModbusComunication_device_state_Polling(address_pre))
                     {
                         return RecData();
@@ -127,7 +127,7 @@ namespace LightContrl.Rs232Comm
                     try
                     {
                         outTime++;
-                        if (s == null)
+                        if (recBytes == null)
                         {
                             if (outTime == 50)
                             {
@@ -138,18 +138,18 @@ namespace LightContrl.Rs232Comm
                         }
                         else
                         {
-                            if (s.Length != 0)
+                            if (recBytes.Length != 0)
                             {
-                                string[] serialPortReadResult = new string[s.Length];
-                                for (int i = 0; i < s.Length; i++)
+                                string[] serialPortReadResult = new string[recBytes.Length];
+                                for (int i = 0; i < recBytes.Length; i++)
                                 {
                                     // Each reply byte becomes 8 binary digits. For example, 5
                                     // becomes "00000101".
-                                    serialPortReadResult[i] = Convert.ToString(s[i], 2).PadLeft(8, '0');
+                                    serialPortReadResult[i] = Convert.ToString(recBytes[i], 2).PadLeft(8, '0');
                                 }
                                 // Clearing the slot makes the next request wait for a fresh reply
                                 // instead of reusing this one.
-                                s = null;
+                                recBytes = null;
                                 return serialPortReadResult;
                             }
                         }
@@ -177,7 +177,7 @@ namespace LightContrl.Rs232Comm
                 int BOX1 = BOX / 256;
                 int BOX2 = BOX % 256;
 
-                s = null;
+                recBytes = null;
                 if (rs232.ModbusComunication_Tunnel_Install(address_pre, BOX1, BOX2) == true)
                 {
                     string[] serialPortReadResult = RecData();
@@ -213,7 +213,7 @@ namespace LightContrl.Rs232Comm
             lock (obj)
             {
 
-                s = null;
+                recBytes = null;
                 if (rs232.ModbusComunication_Tunnel_Polling(address_pre, Tunnel_state) == true)
                 {
                     string[] serialPortReadResult = RecData();
@@ -253,7 +253,7 @@ namespace LightContrl.Rs232Comm
         {
             lock (obj)
             {
-                s = null;
+                recBytes = null;
                 if (rs232.ModbusComunication_Location_Install(address_pre, light_brightness, scintillation_frequency) == true)
                 {
                     string[] serialPortReadResult = RecData();

@@ -403,10 +403,7 @@ namespace LightContrl
         /// </summary>
         private void TcpClient_returnInfo(string ipAddress, string state, string info)
         {
-            if (retrunInfo != null)
-            {
-                retrunInfo?.Invoke(ipAddress, state, info);
-            }
+            retrunInfo?.Invoke(ipAddress, state, info);
         }
         /// <summary>
         /// 在面板上的逐个LED点亮

@@ -51,10 +51,7 @@ namespace LightContrl.TcpComm
 
         private void SentRetrunInfo(string ipAddress, string state, string info)
         {
-            if (retrunInfo != null)
-            {
-                retrunInfo?.Invoke(ipAddress, state, info);
-            }
+            retrunInfo?.Invoke(ipAddress, state, info);
         }
 
 
